@@ -1,0 +1,84 @@
+using a;
+using Ionic.Zip;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using FKModels.SearchMP;
+
+namespace App.FontData
+{
+  public static class MPSearchLoader
+  {
+    /// <summary>
+    /// Returns null when the archive is missing or a step fails before the entries are parsed. A
+    /// failure after that returns the entries read so far, some of them without selections.
+    /// </summary>
+    public static IEnumerable<MPSearchEntry> LoadMPSearchEntries()
+    {
+      List<MPSearchEntry> mpSearchEntries = null;
+
+      try
+      {
+        string settingFilePath = MPSearchData.DefaultFilePath + FontConstants.ResourceText03;
+        string settingPath = MPSearchData.DefaultFilePath + FontConstants.ResourceText02;
+
+        if (File.Exists(settingFilePath) == false)
+        {
+          return mpSearchEntries;
+        }
+
+        using (var zip = ZipFile.Read(settingFilePath))
+        {
+          zip.Password = FontConstants.ResourceText01;
+          // DoNotOverwrite keeps an extracted file left over from an earlier call, and that file
+          // is read instead of the archive content.
+          zip.ExtractAll(FontConstants.CommonAppDataFolder, ExtractExistingFileAction.DoNotOverwrite);
+        }
+
+        string mpSettingWholeStringFromJson = File.ReadAllText(settingPath);
+
+        mpSearchEntries = JsonConvert.DeserializeObject<MPSearchData>(mpSettingWholeStringFromJson).MPSearchEntries.ToList();
+
+        // The same text is parsed a second time as raw JSON, because each entry's selections sit
+        // in a names object keyed by the entry's Value.
+        JObject json = JObject.Parse(mpSettingWholeStringFromJson);
+        JToken namesObject = json[InstallerStrings.kp()];
+
+        for (int i = 0; i < mpSearchEntries.Count; i++)
+        {
+          // An entry whose Value has no key in the names object throws here.
+          int localCount = namesObject[mpSearchEntries[i].Value].Count();
+          for (int j = 0; j < localCount; j++)
+          {
+            string name = namesObject[mpSearchEntries[i].Value][j][InstallerStrings.kq()].ToString();
+            string value = namesObject[mpSearchEntries[i].Value][j][InstallerStrings.kr()].ToString();
+            mpSearchEntries[i].Selections.Add(new MPSelectionEntry(name, value));
+          }
+          mpSearchEntries[i].ShowExpandButton = mpSearchEntries[i].Selections.Count() > 0;
+        }
+
+        // The extracted file is deleted only after success. After a failure it stays, and the next
+        // call reads it.
+        if (File.Exists(settingPath))
+        {
+          File.Delete(settingPath); // It's temporal.
+        }
+
+      }
+      catch (Exception ex)
+      {
+        AppLog.LogError(Process.GetCurrentProcess().ProcessName,
+            MethodBase.GetCurrentMethod().DeclaringType.Name,
+            MethodBase.GetCurrentMethod().Name,
+            ex.Message + ex.StackTrace, 73);
+      }
+
+      return mpSearchEntries;
+    }
+  }
+}
