@@ -150,7 +150,7 @@ namespace App.FontData
           }
 
           fontFormat = (int)ConvertFontFormatFromFK1ToFK2((FK1_FONTFORMAT)fontFormat);
-          fontRecords.Add(new FontRecord(fontFormat, fullName, psName));
+          fontRecords.Add(new FontRecord(fontFormat, psName, fullName));
         }
 
         return fontRecords;

@@ -236,7 +236,7 @@ namespace App.FontData
                 {
                     // Fonts of UNKNOWN format are excluded from grouping;
                     // GetUnknownFormatFilePaths returns them instead.
-                    if (fontMetaData.FontInfo.Format != FormatFont.UNKNOWN)
+                    if (fontMetaData.FontInfo.Format != (int)FONTFORMAT.FONTFORMAT_NONE)
                     {
                         singleFonts.Add(new SingleFont(fontMetaData));
                     }
@@ -300,7 +300,7 @@ namespace App.FontData
             {
                 for (int i = 0; i < AllFontMetaData.Count; i++)
                 {
-                    if (AllFontMetaData[i].FontInfo.Format == FormatFont.UNKNOWN)
+                    if (AllFontMetaData[i].FontInfo.Format == (int)FONTFORMAT.FONTFORMAT_NONE)
                     {
                         tmp.Add(AllFontMetaData[i].FilePath);
                     }

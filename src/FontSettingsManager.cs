@@ -100,7 +100,7 @@ namespace App.FontData
         {
             if (collectionItems == null) return;
             if (dataCollection == null) dataCollection = new FontListDocument();
-            dataCollection.Setting?.InitInfo();
+            dataCollection.Setting?.RefreshUpdateTime();
             dataCollection.Items.Clear();
             foreach (var item in collectionItems)
             {
@@ -154,13 +154,13 @@ namespace App.FontData
             var fontSelected = FindSelectedFontInDataDuplicateFont(dupFont);
             // A saved selection replaces the current one only when the current copy is not of kind
             // NORMAL.
-            if (dupFont.SelectedFont.Kind != FilterKind.NORMAL && fontSelected != null)
+            if (dupFont.SelectedFont.Kind != Defines.FONT_KIND.NORMAL && fontSelected != null)
             {
                 dupFont.SelectedFont = fontSelected;
             }
             // A NORMAL selected copy is always active. Otherwise the font is active unless it is
             // in the disabled list.
-            var isActive = dupFont.SelectedFont.Kind == FilterKind.NORMAL ? true : !CheckIfFontContainInDataDisableFont(dupFont);
+            var isActive = dupFont.SelectedFont.Kind == Defines.FONT_KIND.NORMAL ? true : !CheckIfFontContainInDataDisableFont(dupFont);
             if (FontCatalog.IsDuplicateFontActive(dupFont, isActive))
             {
                 // All copies are switched off first, so at most the selected copy ends up active.
@@ -179,7 +179,7 @@ namespace App.FontData
         {
             if (fonts == null) return;
             if (dataDisableFont == null) dataDisableFont = new FontLocationList();
-            dataDisableFont.Setting?.InitInfo();
+            dataDisableFont.Setting?.RefreshUpdateTime();
             // Cleared first, so the list holds exactly the inactive fonts passed in. A duplicate
             // font records the paths of all its copies.
             dataDisableFont.Fonts.Clear();
@@ -208,7 +208,7 @@ namespace App.FontData
         {
             if (fonts == null) return;
             if (dataDuplicateFont == null) dataDuplicateFont = new SelectedFontList();
-            dataDuplicateFont.Setting?.InitInfo();
+            dataDuplicateFont.Setting?.RefreshUpdateTime();
             dataDuplicateFont.Fonts.Clear();
             // One entry per duplicate font, holding the selected copy's path, whether or not the
             // font is active.

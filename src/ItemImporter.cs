@@ -269,7 +269,7 @@ namespace App.FontData
             {
                 // For NewBilingo files, records marked as disabled fonts are set aside and
                 // reported through GetNotSupportedFontNames.
-                if (_importData.FileType == CollectionImportType.NewBilingo && fontUnit.Type == (int)FontHandleType.DISABLED_FONT)
+                if (_importData.FileType == FontConstants.BinaryChoice.FONTNAMETYPE_LOCAL && fontUnit.Type == (int)Defines.FONTFORMAT.FONTFORMAT_NONE)
                 {
                     _notSupportFonts.Add(fontUnit);
                     continue;
@@ -277,7 +277,7 @@ namespace App.FontData
                 // NewBilingo files match on PSName alone. Other files also match on PSName alone
                 // when the family was recorded as IMPORT_STRING_NOT_FOUND; otherwise they match on
                 // family and PSName together.
-                var font = _searchFonts.ToList().Find(searchFont => _importData.FileType == CollectionImportType.NewBilingo
+                var font = _searchFonts.ToList().Find(searchFont => _importData.FileType == FontConstants.BinaryChoice.FONTNAMETYPE_LOCAL
                     ? searchFont.PSName == fontUnit.PSName : (fontUnit.Family == Defines.IMPORT_STRING_NOT_FOUND
                     ? searchFont.PSName == fontUnit.PSName : searchFont.Family == fontUnit.Family
                     && searchFont.PSName == fontUnit.PSName));
@@ -285,13 +285,13 @@ namespace App.FontData
                 {
                     // A matched font whose active copy is of kind NORMAL is not put in the
                     // collection.
-                    if ((font is SingleFont ? font as SingleFont : (font as DuplicateFont).SelectedFont).Kind == FilterKind.NORMAL) continue;
+                    if ((font is SingleFont ? font as SingleFont : (font as DuplicateFont).SelectedFont).Kind == Defines.FONT_KIND.NORMAL) continue;
                 }
                 else
                 {
                     // With no match among the search fonts, a placeholder is built from the record
                     // so the entry still appears in the collection.
-                    font = new SingleFont(_importData.FileType == CollectionImportType.NewBilingo ? new FontMetaData(fontUnit.PSName, fontUnit.FullName, fontUnit.Type)
+                    font = new SingleFont(_importData.FileType == FontConstants.BinaryChoice.FONTNAMETYPE_LOCAL ? new FontMetaData(fontUnit.PSName, fontUnit.FullName, fontUnit.Type)
                         : new FontMetaData(fontUnit.Family, fontUnit.PSName, fontUnit.FullName));
                 }
                 fonts.Add(font);
