@@ -267,14 +267,14 @@ namespace App.FontData
             var fonts = new List<BaseFont>();
             foreach (var fontUnit in fontUnits)
             {
-                // For NewBilingo files, records marked as disabled fonts are set aside and
+                // For LOCAL (older list) files, records marked as disabled fonts are set aside and
                 // reported through GetNotSupportedFontNames.
                 if (_importData.FileType == FontConstants.BinaryChoice.FONTNAMETYPE_LOCAL && fontUnit.Type == (int)Defines.FONTFORMAT.FONTFORMAT_NONE)
                 {
                     _notSupportFonts.Add(fontUnit);
                     continue;
                 }
-                // NewBilingo files match on PSName alone. Other files also match on PSName alone
+                // LOCAL files match on PSName alone. Other files also match on PSName alone
                 // when the family was recorded as IMPORT_STRING_NOT_FOUND; otherwise they match on
                 // family and PSName together.
                 var font = _searchFonts.ToList().Find(searchFont => _importData.FileType == FontConstants.BinaryChoice.FONTNAMETYPE_LOCAL
