@@ -3,8 +3,6 @@ using log4net.Appender;
 using log4net.Config;
 using log4net.Layout;
 using System.IO;
-using System.IO.Compression;
-using System.Text;
 using Xunit;
 using static FKModels.Utils.Defines;
 
@@ -91,11 +89,7 @@ namespace App.FontData.Tests
             try
             {
                 string xml = "<plist><array><dict><key>CollectionName</key><string>C</string><key>FontList</key><array>" + record + "</array></dict></array></plist>";
-                using (var gzip = new GZipStream(File.Create(path), CompressionMode.Compress))
-                {
-                    byte[] bytes = Encoding.UTF8.GetBytes(xml);
-                    gzip.Write(bytes, 0, bytes.Length);
-                }
+                TestEnvironment.WriteOlderList(path, xml);
                 Assert.Null(CompressedFontListReader.LoadFontList(path));
             }
             finally

@@ -2,9 +2,7 @@ using FKModels.Font;
 using FKModels.Item;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Text;
 using Xunit;
 using static FKModels.Utils.Defines;
 
@@ -85,11 +83,7 @@ namespace App.FontData.Tests
                 string xml = "<plist><array><dict><key>CollectionName</key><string> Old </string><key>FontList</key><array>"
                     + string.Format(record, "Older Sans Regular", "OlderSans", 2) + string.Format(record, "Bitmap", "Bitmap", 5)
                     + string.Format(record, "Gone Sans", "GoneSans", 1) + "</array></dict></array></plist>";
-                using (var gzip = new GZipStream(File.Create(path), CompressionMode.Compress))
-                {
-                    byte[] bytes = Encoding.UTF8.GetBytes(xml);
-                    gzip.Write(bytes, 0, bytes.Length);
-                }
+                TestEnvironment.WriteOlderList(path, xml);
                 SingleFont installed = Font("Older Sans", "OlderSans");
 
                 FontListDocument document = CompressedFontListReader.LoadFontList(path);

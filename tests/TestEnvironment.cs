@@ -1,9 +1,9 @@
 using App.FontData;
-using Ionic.Zip;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using Xunit;
@@ -82,11 +82,23 @@ namespace App.FontData.Tests
         /// </summary>
         public static void WriteZippedJson(string basePath, string json)
         {
-            using (var zip = new ZipFile())
+            using (var zip = new Ionic.Zip.ZipFile())
             {
                 zip.Password = FontConstants.ResourceText01;
                 zip.AddEntry(Path.GetFileName(basePath) + FontConstants.ResourceText02, json);
                 zip.Save(basePath + FontConstants.ResourceText03);
+            }
+        }
+
+        /// <summary>
+        /// An older font list: the XML, gzip-compressed.
+        /// </summary>
+        public static void WriteOlderList(string path, string xml)
+        {
+            using (var gzip = new GZipStream(File.Create(path), CompressionMode.Compress))
+            {
+                byte[] bytes = Encoding.UTF8.GetBytes(xml);
+                gzip.Write(bytes, 0, bytes.Length);
             }
         }
 
