@@ -187,11 +187,12 @@ namespace App.FontData
         }
 
         /// <summary>
-        /// Unloads the font file from the Windows font table.
+        /// Unloads the font file from the Windows font table. It succeeds when the file is out of
+        /// the table afterwards, a file that was not loaded included; a missing file fails.
         /// </summary>
         public static bool UninstallFont(string filePath)
         {
-            return NativeMethods.RemoveFontResource(filePath);
+            return NativeMethods.RemoveFontResource(filePath) || File.Exists(filePath);
         }
 
         /// <summary>

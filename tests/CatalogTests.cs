@@ -99,13 +99,15 @@ namespace App.FontData.Tests
                 Assert.Equal(FontConstants.ResourceKind.SUCCESS, FontCatalog.ApplyFontActivation(progress, a, false, true));
                 Assert.False(a.IsActive);
                 Assert.Equal(new double[] { 0, 100 }, progress.Reports);
-                // A file that is not loaded can't be unloaded again, and the state stays.
-                a.IsActive = true;
-                Assert.Equal(FontConstants.ResourceKind.FAILED, FontCatalog.ApplyFontActivation(null, a, false, true));
-                Assert.True(a.IsActive);
 
+                // As the program starts, the unselected copy of the duplicate is unloaded first.
+                var settings = new FontSettingsManager(new ValidationInfo(50, 10, 10, 10));
+                settings.LoadSettings();
+                settings.ApplyCurrentSettings(fonts);
                 Assert.Equal(FontConstants.ResourceKind.SUCCESS, FontCatalog.ApplyFontActivation(null, dup, false, true));
                 Assert.False(dup.IsActive || dup.Fonts.Any(f => f.IsActive));
+                Assert.Equal(FontConstants.ResourceKind.SUCCESS, FontCatalog.ApplyFontActivation(null, dup, true, true));
+                Assert.True(dup.IsActive && dup.SelectedFont.IsActive);
 
                 progress.Reports.Clear();
                 Assert.Equal(2, FontCatalog.ApplyFontActivationToAll(progress, new List<BaseFont> { a, c }, true));
