@@ -121,7 +121,7 @@ namespace App.FontData
         {
             try
             {
-                byte[] strByteTemp = Encoding.Unicode.GetBytes(str);
+                byte[] strByteTemp = Encoding.Unicode.GetBytes(str ?? string.Empty);
                 // Longer text is cut to length*2 bytes, and shorter text is padded with zero
                 // bytes. Example: "Arial" at length 128 gives 10 bytes of text and 246 zero bytes.
                 byte[] strByte = new byte[length * 2];
@@ -150,7 +150,7 @@ namespace App.FontData
         private static int ReadInt(FileStream br)
         {
             Byte[] fileByte = new byte[4];
-            br.Read(fileByte, 0, 4);
+            if (br.Read(fileByte, 0, 4) < 4) throw new EndOfStreamException();
             // Stored values are most significant byte first, so the bytes are reversed on
             // little-endian hosts before conversion.
             if (BitConverter.IsLittleEndian)
@@ -162,7 +162,7 @@ namespace App.FontData
         private static long ReadLong(FileStream br)
         {
             Byte[] fileByte = new byte[8];
-            br.Read(fileByte, 0, 8);
+            if (br.Read(fileByte, 0, 8) < 8) throw new EndOfStreamException();
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(fileByte);
             long number = BitConverter.ToInt64(fileByte, 0);
@@ -172,7 +172,7 @@ namespace App.FontData
         private static string ReadString(FileStream br, int length)
         {
             Byte[] fileByte = new byte[length * 2];
-            br.Read(fileByte, 0, length * 2);
+            if (br.Read(fileByte, 0, length * 2) < length * 2) throw new EndOfStreamException();
             // Trimming removes the zero padding. Any NUL characters at either end of the original
             // text are removed too.
             string str = Encoding.Unicode.GetString(fileByte).Trim('\0');

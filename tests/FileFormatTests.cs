@@ -42,6 +42,7 @@ namespace App.FontData.Tests
             {
                 var font = new FontMetaData("/fonts/a.ttf") { Modified = 1234567890123 };
                 font.FontInfo.FontNameJP = "ゴシック";
+                font.FontInfo.Designer = null;
                 font.FontInfo.PSName = "CachePS";
                 font.FontInfo.Description = new string('d', 3000);
                 font.FontInfo.ProductKey = "key";
@@ -58,7 +59,7 @@ namespace App.FontData.Tests
                 // Cut inside the second record: the first stays whole.
                 using (var stream = new FileStream(FontMetaDataStore.MetaDataFilePath, FileMode.Open)) stream.SetLength(4 + 19216 + 100);
                 var truncated = FontMetaDataFile.LoadMetaData().ListFontMetaData;
-                Assert.Equal(("/fonts/a.ttf", "CachePS"), (truncated[0].FilePath, truncated[0].FontInfo.PSName));
+                Assert.Equal(("/fonts/a.ttf", "CachePS"), (Assert.Single(truncated).FilePath, truncated[0].FontInfo.PSName));
             }
         }
 
