@@ -35,9 +35,8 @@ namespace App.FontData
         using (var zip = ZipFile.Read(settingFilePath))
         {
           zip.Password = FontConstants.ResourceText01;
-          // DoNotOverwrite keeps an extracted file left over from an earlier call, and that file
-          // is read instead of the archive content.
-          zip.ExtractAll(FontConstants.CommonAppDataFolder, ExtractExistingFileAction.DoNotOverwrite);
+          // An extracted file left over from an earlier call is replaced by the archive content.
+          zip.ExtractAll(FontConstants.CommonAppDataFolder, ExtractExistingFileAction.OverwriteSilently);
         }
 
         string mpSettingWholeStringFromJson = File.ReadAllText(settingPath);
@@ -62,8 +61,8 @@ namespace App.FontData
           mpSearchEntries[i].ShowExpandButton = mpSearchEntries[i].Selections.Count() > 0;
         }
 
-        // The extracted file is deleted only after success. After a failure it stays, and the next
-        // call reads it.
+        // The extracted file is deleted only after success. After a failure it stays until the next
+        // call replaces it.
         if (File.Exists(settingPath))
         {
           File.Delete(settingPath); // It's temporal.

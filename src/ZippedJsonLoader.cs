@@ -32,15 +32,14 @@ namespace App.FontData
         using (var zip = ZipFile.Read(zipFile))
         {
           zip.Password = FontConstants.ResourceText01;
-          // An existing extracted file is kept rather than replaced, so a leftover one is read
-          // instead of the archive content.
-          zip.ExtractAll(FontConstants.CommonAppDataFolder, ExtractExistingFileAction.DoNotOverwrite);
+          // A leftover extracted file is replaced, so the archive content is read.
+          zip.ExtractAll(FontConstants.CommonAppDataFolder, ExtractExistingFileAction.OverwriteSilently);
         }
 
         entries = JsonConvert.DeserializeObject<T>(File.ReadAllText(jsonFilePath));
 
-        // Deleted only after a successful parse. On failure the extracted file stays for the next
-        // call.
+        // Deleted only after a successful parse. On failure the extracted file stays until the next
+        // call replaces it.
         if (File.Exists(jsonFilePath))
         {
           File.Delete(jsonFilePath); // It's temporal.

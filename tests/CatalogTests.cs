@@ -71,6 +71,8 @@ namespace App.FontData.Tests
                     + "\"names\":{\"other\":[],\"makers\":[{\"label\":\"Maker Six\",\"value\":\"6\"},{\"label\":\"Maker Seven\",\"value\":\"7\"}]}}");
                 TestEnvironment.WriteZippedJson(FontLibraryList.FontLibraryListFilePath, "{\"font-library-entries\":[]}");
                 List<BaseFont> fonts = SyncedFonts(out FontCatalog catalog);
+                // A file left from an earlier extraction gives way to the archive's content.
+                File.WriteAllText(MPFontDataList.MPFontDataFilePath + FontConstants.ResourceText02, "{\"mp-fontdata\":[{\"ps_name\":\"ReferenceB\",\"makers\":6}]}");
 
                 Assert.True(catalog.LoadReferenceData());
                 catalog.UpdateAllTableFileInfo();
