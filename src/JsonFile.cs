@@ -48,7 +48,7 @@ namespace App.FontData
           File.Delete(destFilePath);
         }
 
-        if (!Directory.Exists(Path.GetDirectoryName(destFilePath)))
+        if (!string.IsNullOrEmpty(Path.GetDirectoryName(destFilePath)) && !Directory.Exists(Path.GetDirectoryName(destFilePath)))
         {
           Directory.CreateDirectory(Path.GetDirectoryName(destFilePath));
         }

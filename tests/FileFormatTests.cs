@@ -67,16 +67,23 @@ namespace App.FontData.Tests
         public void JsonFileGivesDefaultForMissingOrBrokenFiles()
         {
             string path = Path.GetTempFileName();
+            string bareName = Path.GetFileName(path);
             try
             {
                 File.WriteAllText(path, "{ \"entries\": [ ");
                 Assert.Null(JsonFile.ReadJson<FontLocationList>(path));
                 File.Delete(path);
                 Assert.Null(JsonFile.ReadJson<FontLocationList>(path));
+
+                // A bare file name is written in the current folder, over the file already there.
+                File.WriteAllText(bareName, "{}");
+                JsonFile.WriteJson(new FontLocationList(), bareName);
+                Assert.NotNull(JsonFile.ReadJson<FontLocationList>(bareName));
             }
             finally
             {
                 File.Delete(path);
+                File.Delete(bareName);
             }
         }
 
