@@ -560,6 +560,7 @@ namespace App.FontData
                         }
                     }
                 }
+                regkey.Close();
             }
             return paths;
         }
