@@ -23,22 +23,22 @@ namespace App.FontData {
 		protected override void OnAfterInstall(IDictionary e) {
 			// デスクトップ上にショートカットを作成
 			if (Context.Parameters[FontConstants.ResourceText21] == InstallerStrings.DesktopShortcutOption())
-				FileUtilities.CreateShortcut2(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), FontConstants.ResourceText23), Path.Combine(FontConstants.ProgramFilesAppFolder, FontConstants.ResourceText17), FontConstants.ResourceText27, FontConstants.ProgramFilesAppFolder, null, null);
+				FileUtilities.CreateShortcut(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), FontConstants.ResourceText23), Path.Combine(FontConstants.ProgramFilesAppFolder, FontConstants.ResourceText17), FontConstants.ResourceText27, FontConstants.ProgramFilesAppFolder, null, null);
 
 			// スタートアップにアプリケーションを登録
-			FileUtilities.CreateShortcut2(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartup), FontConstants.ResourceText24), Path.Combine(FontConstants.ProgramFilesAppFolder, FontConstants.ResourceText18), FontConstants.ResourceText28, FontConstants.ProgramFilesAppFolder, null, null);
+			FileUtilities.CreateShortcut(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartup), FontConstants.ResourceText24), Path.Combine(FontConstants.ProgramFilesAppFolder, FontConstants.ResourceText18), FontConstants.ResourceText28, FontConstants.ProgramFilesAppFolder, null, null);
 
 			// アプリケーションパラメータからインストール情報を取得
 			var pVersion = Context.Parameters[FontConstants.ResourceText22];
 
 			// プログラム一覧>タスクスケジューラにタスクショートカットを作成
-			FileUtilities.CreateShortcut2(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonPrograms), FontConstants.ResourceText27, FontConstants.ResourceText25), Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), FontConstants.ResourceText19), FontConstants.ResourceText29, FontConstants.ProgramFilesAppFolder, InstallerStrings.SchedulerArgumentPrefix() + pVersion, Path.Combine(FontConstants.ProgramFilesAppFolder, FontConstants.ResourceText17));
+			FileUtilities.CreateShortcut(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonPrograms), FontConstants.ResourceText27, FontConstants.ResourceText25), Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), FontConstants.ResourceText19), FontConstants.ResourceText29, FontConstants.ProgramFilesAppFolder, InstallerStrings.SchedulerArgumentPrefix() + pVersion, Path.Combine(FontConstants.ProgramFilesAppFolder, FontConstants.ResourceText17));
 
 			// プログラム一覧にアプリケーションショートカットを作成
-			FileUtilities.CreateShortcut2(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonPrograms), FontConstants.ResourceText27, FontConstants.ResourceText23), Path.Combine(FontConstants.ProgramFilesAppFolder, FontConstants.ResourceText17), FontConstants.ResourceText27, FontConstants.ProgramFilesAppFolder, null, null);
+			FileUtilities.CreateShortcut(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonPrograms), FontConstants.ResourceText27, FontConstants.ResourceText23), Path.Combine(FontConstants.ProgramFilesAppFolder, FontConstants.ResourceText17), FontConstants.ResourceText27, FontConstants.ProgramFilesAppFolder, null, null);
 
 			// プログラム一覧にアンインストールショートカットを作成
-			FileUtilities.CreateShortcut2(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonPrograms), FontConstants.ResourceText27, FontConstants.ResourceText26), Path.Combine(FontConstants.ProgramFilesAppFolder, FontConstants.ResourceText20), FontConstants.ResourceText30, FontConstants.ProgramFilesAppFolder, null, null);
+			FileUtilities.CreateShortcut(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonPrograms), FontConstants.ResourceText27, FontConstants.ResourceText26), Path.Combine(FontConstants.ProgramFilesAppFolder, FontConstants.ResourceText20), FontConstants.ResourceText30, FontConstants.ProgramFilesAppFolder, null, null);
 		}
 
 		/// <summary>

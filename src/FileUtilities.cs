@@ -38,7 +38,7 @@ namespace App.FontData
         /// Writes a shortcut through the Windows Script Host, making its folder first when missing.
         /// Arguments and icon are set only when given.
         /// </summary>
-        public static void CreateShortcut2(string shortcutPath, string targetPath, string description, string workingDirectory, string arguments, string iconLocation)
+        public static void CreateShortcut(string shortcutPath, string targetPath, string description, string workingDirectory, string arguments, string iconLocation)
         {
             string folder = Path.GetDirectoryName(shortcutPath);
             if (!string.IsNullOrEmpty(folder) && !Directory.Exists(folder))
