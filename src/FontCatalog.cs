@@ -326,27 +326,27 @@ namespace App.FontData
             try
             {
                 FontInstaller.FontInfo fontInfoBasic;
-                FontInstaller.SoldetroFontInfo fInfoFullInfo;
-                var resultGetFontInfo = FontInstaller.ReadFontInfo(fontMetaData.FilePath, out fontInfoBasic, out fInfoFullInfo);
+                FontInstaller.SoldetroFontInfo fullInfo;
+                var resultGetFontInfo = FontInstaller.ReadFontInfo(fontMetaData.FilePath, out fontInfoBasic, out fullInfo);
                 // Any status other than FAILED is accepted, and the entry is filled from whatever
                 // was read.
                 if (resultGetFontInfo != FontConstants.FontInfoStatus.FAILED)
                 {
-                    fontMetaData.FontInfo.FontNameJP = fontInfoBasic.FamilyName;
-                    fontMetaData.FontInfo.FontNameEN = fontInfoBasic.FaceName;
-                    fontMetaData.FontInfo.PSName = fontInfoBasic.SubfamilyName;
-                    fontMetaData.FontInfo.Family = fontInfoBasic.UniqueId;
-                    fontMetaData.FontInfo.Version = fontInfoBasic.FullName;
-                    fontMetaData.FontInfo.Copyright = fontInfoBasic.VersionString;
-                    fontMetaData.FontInfo.Trademarks = fontInfoBasic.PostScriptName;
-                    fontMetaData.FontInfo.Designer = fontInfoBasic.Trademark;
+                    fontMetaData.FontInfo.FontNameJP = fontInfoBasic.FontNameJP;
+                    fontMetaData.FontInfo.FontNameEN = fontInfoBasic.FontNameEN;
+                    fontMetaData.FontInfo.PSName = fontInfoBasic.PSName;
+                    fontMetaData.FontInfo.Family = fontInfoBasic.Family;
+                    fontMetaData.FontInfo.Version = fontInfoBasic.Version;
+                    fontMetaData.FontInfo.Copyright = fontInfoBasic.Copyright;
+                    fontMetaData.FontInfo.Trademarks = fontInfoBasic.Trademarks;
+                    fontMetaData.FontInfo.Designer = fontInfoBasic.Designer;
                     fontMetaData.FontInfo.Description = fontInfoBasic.Description;
-                    fontMetaData.FontInfo.WeightClass = fontInfoBasic.Width;
-                    fontMetaData.FontInfo.Format = fontInfoBasic.Height;
-                    fontMetaData.FontInfo.ProductKey = fInfoFullInfo.Label;
+                    fontMetaData.FontInfo.WeightClass = fontInfoBasic.WeightClass;
+                    fontMetaData.FontInfo.Format = fontInfoBasic.Format;
+                    fontMetaData.FontInfo.ProductKey = fullInfo.ProductKey;
                     // Stores the stamp that SyncFontFiles compares on the next run.
                     fontMetaData.Modified = GetFileModifiedTimeStamp(fontMetaData.FilePath);
-                    fontMetaData.FontInfo.FullName = !string.IsNullOrEmpty(fontInfoBasic.FamilyName) ? fontInfoBasic.FamilyName : fontInfoBasic.FaceName;
+                    fontMetaData.FontInfo.FullName = !string.IsNullOrEmpty(fontInfoBasic.FontNameJP) ? fontInfoBasic.FontNameJP : fontInfoBasic.FontNameEN;
                     fontMetaData.IsUserFont = CheckIsUserFont(fontMetaData.FilePath);
                     fontMetaData.FlagFileExisted = true;
                     return true;

@@ -14,33 +14,29 @@ namespace App.FontData
     public static class FontInstaller
     {
         /// <summary>
-        /// The fields carry, in this order (FontCatalog.UpdateBasicFontInfo copies them so):
-        /// FamilyName the Japanese full name, FaceName the English full name, SubfamilyName the
-        /// PostScript name, UniqueId the family name, FullName the version, VersionString the
-        /// copyright, PostScriptName the trademark, Trademark the designer, Description the
-        /// description, Width the OS/2 weight class, Height the format (FONTFORMAT as int).
+        /// The names of a font file, its OS/2 weight class and its format (FONTFORMAT as int).
         /// </summary>
         public struct FontInfo
         {
-            public string FamilyName;
-            public string FaceName;
-            public string SubfamilyName;
-            public string UniqueId;
-            public string FullName;
-            public string VersionString;
-            public string PostScriptName;
-            public string Trademark;
+            public string FontNameJP;
+            public string FontNameEN;
+            public string PSName;
+            public string Family;
+            public string Version;
+            public string Copyright;
+            public string Trademarks;
+            public string Designer;
             public string Description;
-            public int Width;
-            public int Height;
+            public int WeightClass;
+            public int Format;
         }
 
         /// <summary>
-        /// Label is the product key: the unique font identifier (name ID 3).
+        /// ProductKey is the unique font identifier (name ID 3).
         /// </summary>
         public struct SoldetroFontInfo
         {
-            public string Label;
+            public string ProductKey;
         }
 
         private const uint TagTrueType = 0x00010000;
@@ -59,8 +55,8 @@ namespace App.FontData
         /// </summary>
         public static FontConstants.FontInfoStatus ReadFontInfo(string filePath, out FontInfo fontInfo, out SoldetroFontInfo fullInfo)
         {
-            fontInfo = new FontInfo { FamilyName = "", FaceName = "", SubfamilyName = "", UniqueId = "", FullName = "", VersionString = "", PostScriptName = "", Trademark = "", Description = "" };
-            fullInfo = new SoldetroFontInfo { Label = "" };
+            fontInfo = new FontInfo { FontNameJP = "", FontNameEN = "", PSName = "", Family = "", Version = "", Copyright = "", Trademarks = "", Designer = "", Description = "" };
+            fullInfo = new SoldetroFontInfo { ProductKey = "" };
             try
             {
                 using (var reader = new BinaryReader(File.OpenRead(filePath)))
@@ -71,19 +67,19 @@ namespace App.FontData
                     {
                         case TagTrueType:
                         case TagTrue:
-                            fontInfo.Height = (int)FONTFORMAT.FONTFORMAT_TTF;
+                            fontInfo.Format = (int)FONTFORMAT.FONTFORMAT_TTF;
                             break;
                         case TagOpenType:
-                            fontInfo.Height = (int)FONTFORMAT.FONTFORMAT_OTF;
+                            fontInfo.Format = (int)FONTFORMAT.FONTFORMAT_OTF;
                             break;
                         case TagCollection:
-                            fontInfo.Height = (int)FONTFORMAT.FONTFORMAT_TTC;
+                            fontInfo.Format = (int)FONTFORMAT.FONTFORMAT_TTC;
                             // Header: tag, version, number of fonts, then the offset of each font.
                             reader.BaseStream.Position = 12;
                             fontOffset = ReadUInt32(reader);
                             break;
                         default:
-                            fontInfo.Height = (int)FONTFORMAT.FONTFORMAT_NONE;
+                            fontInfo.Format = (int)FONTFORMAT.FONTFORMAT_NONE;
                             return FontConstants.FontInfoStatus.UNSUPPORTED;
                     }
                     reader.BaseStream.Position = fontOffset + 4;
@@ -102,21 +98,21 @@ namespace App.FontData
                     if (os2Offset >= 0)
                     {
                         reader.BaseStream.Position = os2Offset + 4;
-                        fontInfo.Width = ReadUInt16(reader);
+                        fontInfo.WeightClass = ReadUInt16(reader);
                     }
                     if (nameOffset >= 0)
                     {
                         var names = ReadNames(reader, nameOffset);
-                        fontInfo.FamilyName = GetName(names, 4, true);
-                        fontInfo.FaceName = GetName(names, 4, false);
-                        fontInfo.SubfamilyName = GetName(names, 6, false);
-                        fontInfo.UniqueId = GetName(names, 1, false);
-                        fontInfo.FullName = GetName(names, 5, false);
-                        fontInfo.VersionString = GetName(names, 0, false);
-                        fontInfo.PostScriptName = GetName(names, 7, false);
-                        fontInfo.Trademark = GetName(names, 9, false);
+                        fontInfo.FontNameJP = GetName(names, 4, true);
+                        fontInfo.FontNameEN = GetName(names, 4, false);
+                        fontInfo.PSName = GetName(names, 6, false);
+                        fontInfo.Family = GetName(names, 1, false);
+                        fontInfo.Version = GetName(names, 5, false);
+                        fontInfo.Copyright = GetName(names, 0, false);
+                        fontInfo.Trademarks = GetName(names, 7, false);
+                        fontInfo.Designer = GetName(names, 9, false);
                         fontInfo.Description = GetName(names, 10, false);
-                        fullInfo.Label = GetName(names, 3, false);
+                        fullInfo.ProductKey = GetName(names, 3, false);
                     }
                 }
                 return FontConstants.FontInfoStatus.SUCCESS;

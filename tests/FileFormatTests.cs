@@ -117,21 +117,21 @@ namespace App.FontData.Tests
                     (9, 0x409, "Designer"), (10, 0x409, "Description")));
                 Assert.Equal(FontConstants.FontInfoStatus.SUCCESS, FontInstaller.ReadFontInfo(path, out var info, out var full));
                 Assert.Equal(new[] { "日本語名", "English Name", "PSName", "Family", "Version 1.0", "Copyright", "Trademark", "Designer", "Description", "Unique" },
-                    new[] { info.FamilyName, info.FaceName, info.SubfamilyName, info.UniqueId, info.FullName, info.VersionString, info.PostScriptName, info.Trademark, info.Description, full.Label });
-                Assert.Equal((300, (int)FONTFORMAT.FONTFORMAT_TTF), (info.Width, info.Height));
+                    new[] { info.FontNameJP, info.FontNameEN, info.PSName, info.Family, info.Version, info.Copyright, info.Trademarks, info.Designer, info.Description, full.ProductKey });
+                Assert.Equal((300, (int)FONTFORMAT.FONTFORMAT_TTF), (info.WeightClass, info.Format));
 
                 // A name in another language stands in for a missing English one.
                 File.WriteAllBytes(path, TestFonts.Font(TestFonts.OpenType, 400, 0, (4, 0x407, "Deutsch"), (6, 0x409, "OpenPS")));
                 FontInstaller.ReadFontInfo(path, out info, out full);
-                Assert.Equal(("", "Deutsch", "OpenPS", "", (int)FONTFORMAT.FONTFORMAT_OTF), (info.FamilyName, info.FaceName, info.SubfamilyName, full.Label, info.Height));
+                Assert.Equal(("", "Deutsch", "OpenPS", "", (int)FONTFORMAT.FONTFORMAT_OTF), (info.FontNameJP, info.FontNameEN, info.PSName, full.ProductKey, info.Format));
 
                 File.WriteAllBytes(path, TestFonts.Collection(900, (6, 0x409, "FirstOfCollection")));
                 FontInstaller.ReadFontInfo(path, out info, out full);
-                Assert.Equal(("FirstOfCollection", 900, (int)FONTFORMAT.FONTFORMAT_TTC), (info.SubfamilyName, info.Width, info.Height));
+                Assert.Equal(("FirstOfCollection", 900, (int)FONTFORMAT.FONTFORMAT_TTC), (info.PSName, info.WeightClass, info.Format));
 
                 File.WriteAllText(path, "StartFontMetrics");
                 Assert.Equal(FontConstants.FontInfoStatus.UNSUPPORTED, FontInstaller.ReadFontInfo(path, out info, out full));
-                Assert.Equal((int)FONTFORMAT.FONTFORMAT_NONE, info.Height);
+                Assert.Equal((int)FONTFORMAT.FONTFORMAT_NONE, info.Format);
 
                 File.WriteAllBytes(path, new byte[] { 0, 1, 0, 0, 0 });
                 Assert.Equal(FontConstants.FontInfoStatus.FAILED, FontInstaller.ReadFontInfo(path, out info, out full));
