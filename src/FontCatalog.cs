@@ -271,11 +271,11 @@ namespace App.FontData
             {
                 for (int i = 0; i < AllFontMetaData.Count; i++)
                 {
-                    for (int j = 0; j < FontConstants.FontFileNames.Count; j++)
+                    for (int j = 0; j < FontConstants.ProductKeyFragments.Count; j++)
                     {
                         // This is an ordinal, case-sensitive substring match against any of the
                         // configured names. Fonts with an empty key never match.
-                        if (!string.IsNullOrEmpty(AllFontMetaData[i].FontInfo.ProductKey) && AllFontMetaData[i].FontInfo.ProductKey.Contains(FontConstants.FontFileNames[j]))
+                        if (!string.IsNullOrEmpty(AllFontMetaData[i].FontInfo.ProductKey) && AllFontMetaData[i].FontInfo.ProductKey.Contains(FontConstants.ProductKeyFragments[j]))
                         {
                             return true;
                         }
@@ -504,10 +504,10 @@ namespace App.FontData
                 // Machine-wide entries are read from LocalMachine and per-user entries from
                 // CurrentUser. An exception stops the remaining sources, but paths already
                 // collected are still returned.
-                fontPath.AddRange(GetFontFilePaths(FontConstants.WindowsFontsFolder, FontConstants.FontFileName, true));
-                fontPath.AddRange(GetFontFilePaths(FontConstants.WindowsFontsFolder, FontConstants.FontFileExtension, true));
-                fontPath.AddRange(GetFontFilePaths(FontConstants.LocalAppDataFontFolder, FontConstants.BackupFontFileName, false));
-                fontPath.AddRange(GetFontFilePaths(FontConstants.LocalAppDataFontFolder, FontConstants.BackupFontFileExtension, false));
+                fontPath.AddRange(GetFontFilePaths(FontConstants.WindowsFontsFolder, FontConstants.FontsRegistryKey, true));
+                fontPath.AddRange(GetFontFilePaths(FontConstants.WindowsFontsFolder, FontConstants.Type1FontsRegistryKey, true));
+                fontPath.AddRange(GetFontFilePaths(FontConstants.LocalAppDataFontFolder, FontConstants.FontsRegistryKey, false));
+                fontPath.AddRange(GetFontFilePaths(FontConstants.LocalAppDataFontFolder, FontConstants.Type1FontsRegistryKey, false));
             }
             catch (Exception e)
             {

@@ -20,17 +20,14 @@ namespace App.FontData
         // Windows keeps the fonts that a user installs for himself alone here.
         public static readonly string LocalAppDataFontFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Microsoft", "Windows", "Fonts");
 
-        // Registry keys listing the installed font files: read under HKLM, and their Backup twins
-        // under HKCU.
-        public const string FontFileName = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Fonts";
-        public const string FontFileExtension = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Type 1 Installer\Type 1 Fonts";
-        public const string BackupFontFileName = FontFileName;
-        public const string BackupFontFileExtension = FontFileExtension;
+        // Registry keys listing the installed font files, read under HKLM and under HKCU.
+        public const string FontsRegistryKey = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Fonts";
+        public const string Type1FontsRegistryKey = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Type 1 Installer\Type 1 Fonts";
 
         /// <summary>
         /// Fragments of the unique font identifier that mark the product's own fonts.
         /// </summary>
-        public static readonly List<string> FontFileNames = new List<string> { VendorName + ":" };
+        public static readonly List<string> ProductKeyFragments = new List<string> { VendorName + ":" };
 
         public const string ResourceText01 = "reference-data";
         public const string ResourceText02 = ".json";

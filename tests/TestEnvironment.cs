@@ -59,19 +59,19 @@ namespace App.FontData.Tests
             Directory.CreateDirectory(folder);
             File.WriteAllBytes(path, data);
             RegistryKey root = user ? Registry.CurrentUser : Registry.LocalMachine;
-            bool newKey = root.OpenSubKey(FontConstants.FontFileName) == null;
+            bool newKey = root.OpenSubKey(FontConstants.FontsRegistryKey) == null;
             string valueName = "app-fontdata-test " + fileName;
-            using (RegistryKey key = root.CreateSubKey(FontConstants.FontFileName))
+            using (RegistryKey key = root.CreateSubKey(FontConstants.FontsRegistryKey))
             {
                 key.SetValue(valueName, user ? path : fileName);
             }
             cleanups.Add(() =>
             {
-                using (RegistryKey key = root.OpenSubKey(FontConstants.FontFileName, true))
+                using (RegistryKey key = root.OpenSubKey(FontConstants.FontsRegistryKey, true))
                 {
                     key.DeleteValue(valueName, false);
                 }
-                if (newKey) root.DeleteSubKeyTree(FontConstants.FontFileName, false);
+                if (newKey) root.DeleteSubKeyTree(FontConstants.FontsRegistryKey, false);
                 File.Delete(path);
             });
             return path;
