@@ -17,7 +17,7 @@ namespace App.FontData
     {
         private List<FontMetaData> AllFontMetaData { get; }
         private bool flagUpdateCache;
-        private int yeardStart = 1970;
+        private int epochYear = 1970;
         private FontNameList dataBaseFont;
         private MPFontDataList dataMPFontData;
         private FontLibraryList dataMPFontLibrary;
@@ -129,11 +129,11 @@ namespace App.FontData
                         }
                     }
                 }
-                List<FontMetaData> tmp = AllFontMetaData.Where(fontMetaData => fontMetaData.FlagFileExisted).ToList();
-                if (tmp.Count < AllFontMetaData.Count)
+                List<FontMetaData> existingFontMetaData = AllFontMetaData.Where(fontMetaData => fontMetaData.FlagFileExisted).ToList();
+                if (existingFontMetaData.Count < AllFontMetaData.Count)
                 {
                     AllFontMetaData.Clear();
-                    AllFontMetaData.AddRange(tmp);
+                    AllFontMetaData.AddRange(existingFontMetaData);
                     flagUpdateCache = true;
                 }
                 // The cache file is written only when something changed, and the flag is reset so
@@ -295,21 +295,21 @@ namespace App.FontData
         /// <returns>フォーマット不明のフォントのパスのリスト。</returns>
         public List<string> GetUnknownFormatFilePaths ()
         {
-            List<string> tmp = new List<string>();
+            List<string> filePaths = new List<string>();
             try
             {
                 for (int i = 0; i < AllFontMetaData.Count; i++)
                 {
                     if (AllFontMetaData[i].FontInfo.Format == (int)FONTFORMAT.FONTFORMAT_NONE)
                     {
-                        tmp.Add(AllFontMetaData[i].FilePath);
+                        filePaths.Add(AllFontMetaData[i].FilePath);
                     }
                 }
             } catch (Exception e)
             {
                 AppLog.LogError(Process.GetCurrentProcess().ProcessName, MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, e.Message + e.StackTrace, 331);
             }
-            return tmp;
+            return filePaths;
         }
 
         /// <summary>
@@ -463,7 +463,6 @@ namespace App.FontData
             {
                 return null;
             }
-            string tmp = string.Empty;
             foreach (MPSelectionEntry selectionEntry in makerSearchEntry.Selections)
             {
                 // An unparsable Value leaves value at 0, so maker number 0 matches the first such
@@ -475,7 +474,7 @@ namespace App.FontData
                     return selectionEntry.Label;
                 }
             }
-            return tmp;
+            return string.Empty;
         }
 
         /// <summary>
@@ -489,7 +488,7 @@ namespace App.FontData
             // Seconds from 1970-01-01 to the last write time in UTC. For example, a file last
             // written at 1970-01-02 00:00 UTC gives 86400. The stored Modified value is compared
             // against this on the next sync.
-            return (long)fileInfo.LastWriteTimeUtc.Subtract(new DateTime(yeardStart, 1, 1)).TotalSeconds;
+            return (long)fileInfo.LastWriteTimeUtc.Subtract(new DateTime(epochYear, 1, 1)).TotalSeconds;
         }
 
         /// <summary>
@@ -531,32 +530,31 @@ namespace App.FontData
             {
                 foreach (string valuename in regkey.GetValueNames())
                 {
-                    List<string> tmpPaths = new List<string>();
-                    var obj = regkey.GetValue(valuename);
+                    List<string> entries = new List<string>();
+                    var value = regkey.GetValue(valuename);
                     // Multi-string registry values come back as string[], which array covariance
                     // lets the code enumerate as IEnumerable<object>.
-                    if (obj is Array)
+                    if (value is Array)
                     {
-                        foreach (var obj2 in obj as IEnumerable<object>)
+                        foreach (var item in value as IEnumerable<object>)
                         {
-                            tmpPaths.Add(obj2.ToString());
+                            entries.Add(item.ToString());
                         }
                     }
                     else
                     {
-                        tmpPaths.Add(obj.ToString());
+                        entries.Add(value.ToString());
                     }
-                    foreach (string tmpPath in tmpPaths)
+                    foreach (string entry in entries)
                     {
-                        string fDir = Path.GetDirectoryName(tmpPath);
+                        string directory = Path.GetDirectoryName(entry);
                         // Only entries with no directory part, or whose directory resolves to the
                         // same full path as the folder, are kept, so fonts registered elsewhere
                         // are ignored. Path.Combine returns an already rooted entry unchanged, so
                         // a relative entry becomes folder\entry.
-                        if (string.IsNullOrEmpty(fDir) || string.Equals(Path.GetFullPath(fDir), Path.GetFullPath(folder), StringComparison.OrdinalIgnoreCase))
+                        if (string.IsNullOrEmpty(directory) || string.Equals(Path.GetFullPath(directory), Path.GetFullPath(folder), StringComparison.OrdinalIgnoreCase))
                         {
-                            string fullPath = Path.Combine(folder, tmpPath);
-                            paths.Add(fullPath);
+                            paths.Add(Path.Combine(folder, entry));
                         }
                     }
                 }
@@ -589,7 +587,7 @@ namespace App.FontData
         /// <returns>bool</returns>
         public static bool IsDuplicateFontActive(DuplicateFont duplicateFont, bool isInstall)
         {
-            int exitCode = 0;
+            int failures = 0;
             if (duplicateFont != null)
             {
                 foreach (SingleFont singleFont in duplicateFont.Fonts)
@@ -599,17 +597,17 @@ namespace App.FontData
                         // The selected member gets the requested action, and every other member is
                         // always uninstalled, so at most one file of a duplicate group stays
                         // installed.
-                        exitCode += IsFontFileInstalled(singleFont.FilePath, isInstall) ? 0 : 1;
+                        failures += IsFontFileInstalled(singleFont.FilePath, isInstall) ? 0 : 1;
                     }
                     else
                     {
-                        exitCode += IsFontFileInstalled(singleFont.FilePath, false) ? 0 : 1;
+                        failures += IsFontFileInstalled(singleFont.FilePath, false) ? 0 : 1;
                     }
                 }
             }
-            // exitCode counts failures across members, so one failure makes the whole call false;
-            // a null group returns true without touching any file.
-            return exitCode == 0;
+            // One failure among the members makes the whole call false; a null group returns true
+            // without touching any file.
+            return failures == 0;
         }
 
         /// <summary>
@@ -619,18 +617,18 @@ namespace App.FontData
         /// <returns>処理に成功したフォント数。</returns>
         public static int CountInstalledFiles(List<string> filePaths)
         {
-            int exitCode = 0;
+            int count = 0;
             if (filePaths != null)
             {
                 for (int i = 0; i < filePaths.Count; i++)
                 {
                     // This counts successes. The system is notified once after the whole batch,
                     // even when the list is empty; a null list returns 0 without notifying.
-                    exitCode += FontInstaller.InstallFont(filePaths[i]) ? 1 : 0;
+                    count += FontInstaller.InstallFont(filePaths[i]) ? 1 : 0;
                 }
                 FontInstaller.NotifyFontChange();
             }
-            return exitCode;
+            return count;
         }
 
         /// <summary>
@@ -640,16 +638,16 @@ namespace App.FontData
         /// <returns>処理に成功したフォント数。</returns>
         public static int CountUninstalledFiles(List<string> filePaths)
         {
-            int exitCode = 0;
+            int count = 0;
             if (filePaths != null)
             {
                 for (int i = 0; i < filePaths.Count; i++)
                 {
-                    exitCode += FontInstaller.UninstallFont(filePaths[i]) ? 1 : 0;
+                    count += FontInstaller.UninstallFont(filePaths[i]) ? 1 : 0;
                 }
                 FontInstaller.NotifyFontChange();
             }
-            return exitCode;
+            return count;
         }
 
         /// <summary>
@@ -660,13 +658,13 @@ namespace App.FontData
         {
             // Every location listed in the file is uninstalled. An exception from reading the file
             // is not caught here.
-            FontLocationList dataMPFontLibrary = JsonFile.ReadJson<FontLocationList>(FontLocationList.FontLocationListFilePath);
-            List<string> tmp = new List<string>();
-            for (int i = 0; i < dataMPFontLibrary.Fonts.Count; i++)
+            FontLocationList disabledFonts = JsonFile.ReadJson<FontLocationList>(FontLocationList.FontLocationListFilePath);
+            List<string> locations = new List<string>();
+            for (int i = 0; i < disabledFonts.Fonts.Count; i++)
             {
-                tmp.AddRange(dataMPFontLibrary.Fonts[i].Locations);
+                locations.AddRange(disabledFonts.Fonts[i].Locations);
             }
-            return CountUninstalledFiles(tmp);
+            return CountUninstalledFiles(locations);
         }
 
         /// <summary>
@@ -718,7 +716,7 @@ namespace App.FontData
             // empty list the division gives infinity, but the loop never runs, so nothing is
             // reported.
             double percent = 100.0 / fonts.Count;
-            double tmpProgress = 0;
+            double currentProgress = 0;
             foreach (BaseFont font in fonts)
             {
                 // Passing null progress and false here suppresses per-font reports and
@@ -727,10 +725,10 @@ namespace App.FontData
                 {
                     success++;
                 }
-                tmpProgress += percent;
+                currentProgress += percent;
                 if (progress != null)
                 {
-                    progress.Report(tmpProgress);
+                    progress.Report(currentProgress);
                 }
             }
             FontInstaller.NotifyFontChange();
