@@ -105,16 +105,14 @@ namespace App.FontData
             // GetBytes gives machine order. Reversing stores the most significant byte first on
             // little-endian hosts, which is what ReadInt expects.
             Array.Reverse(nByte);
-            Byte[] fileByte = nByte;
-            bw.Write(fileByte, 0, 4);
+            bw.Write(nByte, 0, 4);
         }
 
         private static void WriteLong(FileStream bw, long number)
         {
             byte[] nByte = BitConverter.GetBytes(number);
             Array.Reverse(nByte);
-            Byte[] fileByte = nByte;
-            bw.Write(fileByte, 0, 8);
+            bw.Write(nByte, 0, 8);
         }
 
         private static void WriteString(FileStream bw, string str, int length)
@@ -134,10 +132,7 @@ namespace App.FontData
                     Buffer.BlockCopy(strByteTemp, 0, strByte, 0, length * 2);
                 }
 
-
-                Byte[] fileByte = strByte;
-
-                bw.Write(fileByte, 0, length * 2);
+                bw.Write(strByte, 0, length * 2);
             }
             catch (Exception exc)
             {
@@ -155,8 +150,7 @@ namespace App.FontData
             // little-endian hosts before conversion.
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(fileByte);
-            int number = BitConverter.ToInt32(fileByte, 0);
-            return (int)number;
+            return BitConverter.ToInt32(fileByte, 0);
         }
 
         private static long ReadLong(FileStream br)
@@ -165,8 +159,7 @@ namespace App.FontData
             if (br.Read(fileByte, 0, 8) < 8) throw new EndOfStreamException();
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(fileByte);
-            long number = BitConverter.ToInt64(fileByte, 0);
-            return number;
+            return BitConverter.ToInt64(fileByte, 0);
         }
 
         private static string ReadString(FileStream br, int length)
@@ -175,8 +168,7 @@ namespace App.FontData
             if (br.Read(fileByte, 0, length * 2) < length * 2) throw new EndOfStreamException();
             // Trimming removes the zero padding. Any NUL characters at either end of the original
             // text are removed too.
-            string str = Encoding.Unicode.GetString(fileByte).Trim('\0');
-            return str;
+            return Encoding.Unicode.GetString(fileByte).Trim('\0');
         }
     }
     public class FontMetaDataStore
