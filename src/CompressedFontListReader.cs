@@ -33,23 +33,23 @@ namespace App.FontData
             return fontListDocument;
           }
 
-          string jsonString = string.Empty;
+          string xmlString = string.Empty;
 
           using (FileStream originalFileStream = File.OpenRead(filePath))
           {
             using (GZipStream decompressionStream = new GZipStream(originalFileStream, CompressionMode.Decompress))
             {
               StreamReader reader = new StreamReader(decompressionStream, Encoding.UTF8);
-              jsonString = reader.ReadToEnd();
+              xmlString = reader.ReadToEnd();
 
               // XML does not allow NUL characters, so trailing ones must be removed before
               // LoadXml.
-              jsonString = jsonString.TrimEnd('\0');//For round trip issue near 0 bytes.
+              xmlString = xmlString.TrimEnd('\0');//For round trip issue near 0 bytes.
             }
           }
 
           XmlDocument xmlDocument = new XmlDocument();
-          xmlDocument.LoadXml(jsonString);
+          xmlDocument.LoadXml(xmlString);
 
           // If the XPath matches nothing, nodeCollection is null and the conversion below throws,
           // so the whole load returns null.

@@ -24,28 +24,28 @@ namespace App.FontData
 
       try
       {
-        string settingFilePath = MPSearchData.DefaultFilePath + FontConstants.ResourceText03;
-        string settingPath = MPSearchData.DefaultFilePath + FontConstants.ResourceText02;
+        string zipFilePath = MPSearchData.DefaultFilePath + FontConstants.ResourceText03;
+        string jsonFilePath = MPSearchData.DefaultFilePath + FontConstants.ResourceText02;
 
-        if (File.Exists(settingFilePath) == false)
+        if (File.Exists(zipFilePath) == false)
         {
           return mpSearchEntries;
         }
 
-        using (var zip = ZipFile.Read(settingFilePath))
+        using (var zip = ZipFile.Read(zipFilePath))
         {
           zip.Password = FontConstants.ResourceText01;
           // An extracted file left over from an earlier call is replaced by the archive content.
           zip.ExtractAll(FontConstants.CommonAppDataFolder, ExtractExistingFileAction.OverwriteSilently);
         }
 
-        string mpSettingWholeStringFromJson = File.ReadAllText(settingPath);
+        string mpSearchJson = File.ReadAllText(jsonFilePath);
 
-        mpSearchEntries = JsonConvert.DeserializeObject<MPSearchData>(mpSettingWholeStringFromJson).MPSearchEntries.ToList();
+        mpSearchEntries = JsonConvert.DeserializeObject<MPSearchData>(mpSearchJson).MPSearchEntries.ToList();
 
         // The same text is parsed a second time as raw JSON, because each entry's selections sit
         // in a names object keyed by the entry's Value.
-        JObject json = JObject.Parse(mpSettingWholeStringFromJson);
+        JObject json = JObject.Parse(mpSearchJson);
         JToken namesObject = json[InstallerStrings.kp()];
 
         for (int i = 0; i < mpSearchEntries.Count; i++)
@@ -63,9 +63,9 @@ namespace App.FontData
 
         // The extracted file is deleted only after success. After a failure it stays until the next
         // call replaces it.
-        if (File.Exists(settingPath))
+        if (File.Exists(jsonFilePath))
         {
-          File.Delete(settingPath); // It's temporal.
+          File.Delete(jsonFilePath); // It's temporary.
         }
 
       }

@@ -251,12 +251,12 @@ namespace App.FontData
     /// with a 267-wide library area; X and Y default to 0.
     /// </summary>
     readonly double WIDTH = 1200;
-    readonly double HEIGTH = 615;
+    readonly double HEIGHT = 615;
     readonly double WIDTH_LIB = 267;
     public WindowSize()
     {
       Width = WIDTH;
-      Height = HEIGTH;
+      Height = HEIGHT;
       Width_Lib = WIDTH_LIB;
     }
   }

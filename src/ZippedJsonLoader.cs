@@ -42,7 +42,7 @@ namespace App.FontData
         // call replaces it.
         if (File.Exists(jsonFilePath))
         {
-          File.Delete(jsonFilePath); // It's temporal.
+          File.Delete(jsonFilePath); // It's temporary.
         }
       }
       catch (Exception ex)
