@@ -1,5 +1,6 @@
 using a;
 using FKModels;
+using FKModels.Item;
 using FKModels.SearchMP;
 using Newtonsoft.Json;
 using System;
@@ -91,7 +92,7 @@ namespace App.FontData
         : this()
     {
       Name = name;
-      Type = 0;
+      Type = (int)ItemType.Collection;
       // Collection wraps the given list without copying it, so later changes to that list show
       // through here.
       Fonts = new Collection<FontRecord>(fonts);
@@ -101,7 +102,7 @@ namespace App.FontData
         : this()
     {
       Name = name;
-      Type = 1;
+      Type = (int)ItemType.Group;
       Collections = new Collection<FontCollection>(collections);
     }
   }
